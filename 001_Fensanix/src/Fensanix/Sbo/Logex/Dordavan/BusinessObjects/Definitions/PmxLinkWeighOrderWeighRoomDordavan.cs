@@ -1,4 +1,3 @@
-using Fensanix.Foundation.Data.Sbo.Annotations;
 using Fensanix.Foundation.Data.Sbo.Attributes;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects.Definitions;

@@ -1,5 +1,4 @@
 using Fensanix.Foundation.Data.Sbo.Attributes;
-using Fensanix.Foundation.Data.Sbo.Annotations;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects.Definitions.Tables;
 
 namespace Fensanix.Sbo.Logex.Dordavan.BusinessObjects.Definitions.Tables
