@@ -3,7 +3,6 @@ using Fensanix.Foundation.Data.Sbo;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects;
 using Fensanix.Foundation.Data.Sbo.Utilities;
 using Fensanix.Foundation.Diagnostics;
-using Fensanix.Foundation.Exceptions.BusinessObject;
 using Fensanix.Foundation.SboGui;
 using Fensanix.Foundation.SboGui.Attributes;
 using Fensanix.Foundation.SboGui.Controls;
@@ -211,9 +210,9 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
         // table row 2.
         m_DataTable.SetValue(Definitions.DATA_TABLE_SELECTED_COLUMN_ID, e.Row - 1, isSelected ? "Y" : "N");
 
-        // The changed room is taken from the first selected row. The row was selected just above,
-        // but with multi-selection on, an earlier selected row may come first.
-        int selectedRowIndex = m_Matrix.GetFirstSelectedMatrixRow();
+        // The changed room is taken from the clicked row, as a 0-based data table row like the one
+        // written above; with multi-selection on, other selected rows are left out.
+        int selectedRowIndex = e.Row - 1;
         string selectedRowWeighRoomCode = Convert.ToString(m_DataTable.Rows[selectedRowIndex][Definitions.DATA_TABLE_WEIGH_ROOM_CODE_COLUMN_ID]);
         string selectedRowIsActive = Convert.ToString(m_DataTable.Rows[selectedRowIndex][Definitions.DATA_TABLE_SELECTED_COLUMN_ID]);
         if (!listofChangedLinks.ContainsKey(selectedRowWeighRoomCode))
