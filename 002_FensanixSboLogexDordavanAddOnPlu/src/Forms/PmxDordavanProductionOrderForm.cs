@@ -1,6 +1,4 @@
 using Fensanix.Foundation.Data.Sbo;
-using Fensanix.Foundation.Data.Sbo.BusinessObjects.SystemData;
-using Fensanix.Foundation.Data.Sbo.Providers.Exceptions;
 using Fensanix.Foundation.Data.Sbo.Utilities;
 using Fensanix.Foundation.Diagnostics;
 using Fensanix.Foundation.SboGui;
@@ -79,8 +77,8 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
       SboButton countButton = Controls.Get<SboButton>(Definitions.BTN_GEN_WEIGH_ORDER);
       SboButton oldcancelButton = Controls.Get<SboButton>(Definitions.OK_BUTTON_ID);
 
-      // The old generate button PMX_B_02 is hidden and replaced by the Dordavan button. Its caption
-      // is still set below, even though it stays hidden.
+      // The old generate button PMX_B_02 is hidden and replaced by the Dordavan button, which gets
+      // the caption below.
       countButton.Visible = false;
       m_btnCreateWeighOrderDordavan = Controls.Add<SboButton>("DORDAVAN_B_01");
       m_btnCreateWeighOrderDordavan.Size = new Size(120, oldcancelButton.Height);
@@ -91,7 +89,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
         okButton.Location + new Size(-((okButton.Width) + 5), 0) :
         new Point(this.Width - 125, oldcancelButton.Location.Y);
       m_btnCreateWeighOrderDordavan.LinkTo = Definitions.OK_BUTTON_ID;
-      countButton.Caption = "Create weigh order";
+      m_btnCreateWeighOrderDordavan.Caption = "Create weigh order";
       m_btnCreateWeighOrderDordavan.LocalizationKey = "Logex.AddOn.ProductionOrderForm.BtnCreateWeighOrder";
       // Hidden in every form mode (-1), then shown again only in mode 1, so the button appears
       // only in that mode.
