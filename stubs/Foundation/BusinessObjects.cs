@@ -193,18 +193,16 @@ namespace Fensanix.Foundation.Data.Sbo.Providers
         /// </summary>
         protected List<T> GetBOs(string condition, params object[] args)
         {
-            return GetBOs(PmxInternalBusinessObjectHelper.TableName(typeof(T)), condition, args);
+            return GetBOsFrom<T>(PmxInternalBusinessObjectHelper.TableName(typeof(T)), condition, args);
         }
 
-        protected List<TBO> GetBOs<TBO>(string table, string condition, params object[] args) where TBO : PmxBusinessObject
+        /// <summary>
+        /// The objects of a table of the same layout whose rows match the condition.
+        /// </summary>
+        protected List<TBO> GetBOsFrom<TBO>(string table, string condition, params object[] args) where TBO : PmxBusinessObject
         {
             return PmxInternalBusinessObjectHelper.Load(Connection, typeof(TBO),
                 "SELECT * FROM " + SqlCommandHelper.EscapeName(table) + " WHERE " + condition, args).Cast<TBO>().ToList();
-        }
-
-        protected List<T> GetBOs(string table, string condition, params object[] args)
-        {
-            return GetBOs<T>(table, condition, args);
         }
     }
 
