@@ -975,7 +975,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
                         this.m_dueDateEditText.Enabled = true;
                         this.m_priorityComboBox.Enabled = true;
 
-                        this.m_btnLinkWeighRooms.Enabled = true;
+                        this.m_btnLinkWeighRooms.Enabled = false;
                         this.m_statusComboBox.Enabled = true;
 
                         FillComboboxes(dbConn, null, null, true);
@@ -1432,8 +1432,8 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             }
         }
         /// <summary>
-        /// Opens room selection for the current order. The button is only enabled in Find mode or
-        /// when an order is loaded. In Find mode WeighOrderEntry is null, and .Value throws.
+        /// Opens room selection for the current order. The button is only enabled while an open
+        /// order is loaded, so WeighOrderEntry has a value.
         /// </summary>
         private void m_btnLinkWeighRooms_Click(object sender, SboButtonEventArgs e)
         {
