@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Fensanix.Foundation.SboGui;
 using Fensanix.Sbo.Logex.Dordavan.AddOnPlugin;
@@ -9,42 +8,16 @@ using Xunit;
 namespace Dordavan.Tests
 {
     /// <summary>
-    /// The plug-in's start and the "Create weigh order" button on production order 10: product FG with
-    /// weigh strategy S1, warehouse W01 (PMX warehouse PW1) with the active weighing room WR1, and three
-    /// component lines of which two have quantity left to issue.
+    /// The plug-in's start and the "Create weigh order" button on production order 10.
     /// </summary>
-    public class ProductionOrderFormTests : IDisposable
+    public class ProductionOrderFormTests : PluginTest
     {
-        private readonly TestDatabase m_db = new TestDatabase();
-        private readonly SboAddOn m_addOn;
-
-        public ProductionOrderFormTests()
-        {
-            m_db.Execute("INSERT INTO OITM VALUES ('FG', 'Product', 'pc', 'S1'), ('C1', 'Flour', 'kg', NULL), ('C2', 'Salt', 'g', NULL);"
-                + "INSERT INTO OWOR VALUES (10, 110, 'FG', 'R', 'W01', '2027-01-15');"
-                + "INSERT INTO WOR1 VALUES (10, 0, 'C1', 5, 0), (10, 1, 'C2', 3, 1), (10, 2, 'C1', 2, 2);"
-                + "INSERT INTO PMX_OSWH VALUES ('PW1', 'Main', 'W01'); INSERT INTO PMX_OSEL VALUES ('WR1', 'Room 1', 'PW1', 'Y');"
-                + "INSERT INTO PMX_OSWR VALUES ('WR1', 'Room 1', 'S1')");
-            m_addOn = new SboAddOn(m_db.ConnectionString);
-        }
-
-        public void Dispose()
-        {
-            m_addOn.SboConnection.Dispose();
-            m_db.Dispose();
-        }
-
         private SAPbouiCOM.Form OpenAndClick()
         {
             SAPbouiCOM.Form form = m_addOn.Application.OpenProductionOrder(10);
             m_addOn.AddUserForm(new PmxDordavanProductionOrderForm(m_addOn, form.UniqueID, null));
             m_addOn.Application.ClickItem(form.UniqueID, "DORDAVAN_B_01");
             return form;
-        }
-
-        private PmxDordavanWeighOrderForm[] WeighOrderForms()
-        {
-            return m_addOn.Application.Forms.Values.Select(f => f.Owner).OfType<PmxDordavanWeighOrderForm>().ToArray();
         }
 
         [Fact]
@@ -73,7 +46,7 @@ namespace Dordavan.Tests
             Assert.Equal(new[] { "1|10|PW1|2027-01-15 00:00:00|0|O" },
                 m_db.Rows("SELECT DocEntry, BaseEntry, PmxWhsCode, CAST(DueDate AS CHAR), Priority, DocStatus FROM PMX_WOHE"));
             Assert.Equal(new[] { "1|0|0|C1|5.000000|0.000000|kg", "1|1|1|C2|2.000000|0.000000|g" }, m_db.Rows("SELECT * FROM PMX_WOLI"));
-            Assert.Equal(1, WeighOrderForms().Single().WeighOrderEntry);
+            Assert.Equal(1, Forms<PmxDordavanWeighOrderForm>().Single().WeighOrderEntry);
             form.Mode = SboFormMode.Find;
             Assert.False(button.Visible);
         }
@@ -91,7 +64,7 @@ namespace Dordavan.Tests
             OpenAndClick();
             Assert.Equal(new[] { message }, m_addOn.Application.MessageBoxes);
             Assert.Empty(m_db.Rows("SELECT * FROM PMX_WOHE"));
-            Assert.Empty(WeighOrderForms());
+            Assert.Empty(Forms<PmxDordavanWeighOrderForm>());
         }
 
         [Fact]
@@ -100,7 +73,7 @@ namespace Dordavan.Tests
             OpenAndClick();
             OpenAndClick();
             Assert.Equal(new[] { "1" }, m_db.Rows("SELECT DocEntry FROM PMX_WOHE"));
-            Assert.Equal(new int?[] { 1, 1 }, WeighOrderForms().Select(f => f.WeighOrderEntry));
+            Assert.Equal(new int?[] { 1, 1 }, Forms<PmxDordavanWeighOrderForm>().Select(f => f.WeighOrderEntry));
             m_db.Execute("UPDATE PMX_WOHE SET DocStatus = 'C'");
             OpenAndClick();
             Assert.Equal(new[] { "1", "2" }, m_db.Rows("SELECT DocEntry FROM PMX_WOHE"));
