@@ -47,8 +47,8 @@ namespace Dordavan.Tests
         {
             using (var db = new TestDatabase("SBODemo_US_64", true))
             {
-                Assert.Contains("Done ...", Run("127.0.0.1"));
-                Assert.Contains("Done ...", Run("127.0.0.1"));
+                Assert.Contains("Done ...", Run(TestDatabase.Server));
+                Assert.Contains("Done ...", Run(TestDatabase.Server));
                 Assert.Equal(new[] { "@PMX_DORDAVAN_BCQS|Dordavan block change quality status|MasterData" }, db.Rows("SELECT * FROM OUTB"));
                 Assert.Equal(new[] { "6" }, db.Rows("SELECT COUNT(*) FROM CUFD WHERE TableID = '@PMX_DORDAVAN_BCQS'"));
                 Assert.Equal(new[] { "PMX_DORDAVAN_BCQS|Dordavan block change quality status|@PMX_DORDAVAN_BCQS|Y|Y|N" }, db.Rows("SELECT * FROM OUDO"));

@@ -26,6 +26,14 @@ namespace Dordavan.Tests
             Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
         }
 
+        /// <summary>
+        /// The database server: SBO_DB_SERVER, else this machine.
+        /// </summary>
+        public static string Server
+        {
+            get { return Environment.GetEnvironmentVariable("SBO_DB_SERVER") ?? "127.0.0.1"; }
+        }
+
         public string Name { get; }
 
         public string ConnectionString
@@ -76,7 +84,7 @@ namespace Dordavan.Tests
         {
             var connection = new MySqlConnection(new MySqlConnectionStringBuilder
             {
-                Server = Environment.GetEnvironmentVariable("SBO_DB_SERVER") ?? "127.0.0.1",
+                Server = Server,
                 Database = database ?? "",
                 UserID = "sa",
                 Password = "<db-password>",
