@@ -294,6 +294,7 @@ namespace Fensanix.Foundation.Data.Sbo.Providers
                     var fields = type.GetProperties()
                         .Select(p => p.GetCustomAttribute<SboColumnDefinitionAttribute>())
                         .Where(c => c != null && c.IsUserField).ToList();
+                    // db_Alpha, the one field type, is text of the field's size.
                     di.DbTool.CreateOrAlterTable(table, fields.Select(f => new KeyValuePair<string, string>(f.Name, "VARCHAR(" + f.Size + ")")));
                     foreach (SboColumnDefinitionAttribute field in fields)
                     {
