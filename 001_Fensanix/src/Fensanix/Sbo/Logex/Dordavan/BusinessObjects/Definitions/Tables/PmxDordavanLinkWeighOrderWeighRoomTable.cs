@@ -21,7 +21,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.BusinessObjects.Definitions.Tables
         /// <summary>
         /// Xml definition of PMX_DORDAVAN_LWOWR table.
         /// </summary>
-        public const string TableDefXml = "<TableDefXml name=\"PMX_DORDAVAN_LWOWR\" objectName=\"PmxDordavanLinkWeighOrderWeighRoom\" descr=\"Link weigh order - weigh rom\"><inherits>PmxDataInternalKeyColumnsV2</inherits><columnDef name=\"WeighOrderDocEntry\" type=\"INTEGER\" propertyName=\"WeighOrderDocEntry\" descr=\"Reference to PMX_WOHE.DocEntry\" /><columnDef name=\"WeighRoomCode\" type=\"NVARCHAR\" length=\"50\" propertyName=\"WeigRoomCode\" descr=\"Reference to PMX_OSWR.Code\" /><foreignKey referencedTable=\"PMX_WOHE\" flags=\"Default\"><column from=\"WeighOrderDocEntry\" to=\"DocEntry\" /></foreignKey><foreignKey referencedTable=\"PMX_OSWR\" flags=\"Default\"><column from=\"WeigRoomCode\" to=\"Code\" /></foreignKey></TableDefXml>";
+        public const string TableDefXml = "<TableDefXml name=\"PMX_DORDAVAN_LWOWR\" objectName=\"PmxDordavanLinkWeighOrderWeighRoom\" descr=\"Link weigh order - weigh rom\"><inherits>PmxDataInternalKeyColumnsV2</inherits><columnDef name=\"WeighOrderDocEntry\" type=\"INTEGER\" propertyName=\"WeighOrderDocEntry\" descr=\"Reference to PMX_WOHE.DocEntry\" /><columnDef name=\"WeighRoomCode\" type=\"NVARCHAR\" length=\"50\" propertyName=\"WeigRoomCode\" descr=\"Reference to PMX_OSWR.Code\" /><foreignKey referencedTable=\"PMX_WOHE\" flags=\"Default\"><column from=\"WeighOrderDocEntry\" to=\"DocEntry\" /></foreignKey><foreignKey referencedTable=\"PMX_OSWR\" flags=\"Default\"><column from=\"WeighRoomCode\" to=\"Code\" /></foreignKey></TableDefXml>";
 
         /// <summary>
         /// Inherited table definition of PMX_DORDAVAN_LWOWR table.
