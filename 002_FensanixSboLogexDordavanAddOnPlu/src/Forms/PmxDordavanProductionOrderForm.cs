@@ -86,7 +86,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
       // anchored 125 pixels from the form's right edge, on the row of button "1".
       m_btnCreateWeighOrderDordavan.Location = 
         TNTLicensed ? 
-        okButton.Location + new Size(-((okButton.Width) + 5), 0) :
+        okButton.Location + new Size(-((m_btnCreateWeighOrderDordavan.Width) + 5), 0) :
         new Point(this.Width - 125, oldcancelButton.Location.Y);
       m_btnCreateWeighOrderDordavan.LinkTo = Definitions.OK_BUTTON_ID;
       m_btnCreateWeighOrderDordavan.Caption = "Create weigh order";
