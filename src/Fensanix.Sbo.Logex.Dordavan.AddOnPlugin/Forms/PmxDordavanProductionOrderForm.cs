@@ -80,7 +80,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
       // The old generate button PMX_B_02 is hidden and replaced by the Dordavan button, which gets
       // the caption below.
       countButton.Visible = false;
-      m_btnCreateWeighOrderDordavan = Controls.Add<SboButton>("DORDAVAN_B_01");
+      m_btnCreateWeighOrderDordavan = Controls.Add<SboButton>(Definitions.BTN_CREATE_WEIGH_ORDER);
       m_btnCreateWeighOrderDordavan.Size = new Size(120, oldcancelButton.Height);
       // With Mod_TNT licensed, the button goes 5 pixels to the left of PMX_B_06. Otherwise it is
       // anchored 125 pixels from the form's right edge, on the row of button "1".

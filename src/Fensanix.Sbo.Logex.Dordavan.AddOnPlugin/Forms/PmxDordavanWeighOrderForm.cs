@@ -318,113 +318,113 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
 
             // Date user data sources are created with uid 400, and the due date box binds to the
             // same uid through USER_DATA_DUE_DATE.
-            this.m_dueDateDataSource = this.UserDataSources.Add("400", SboUserDataSourceDataType.ctDate); // dates always use 400
+            this.m_dueDateDataSource = this.UserDataSources.Add(Definitions.USER_DATA_DUE_DATE, SboUserDataSourceDataType.ctDate); // dates always use 400
 
             // Off-screen 1x1 box that takes focus when every real input is disabled; it does not
             // affect form mode, so moving focus here never flags the form as changed.
-            this.m_txtDummy = this.Controls.Add<SboEditText>("PMX_DUMMY");
+            this.m_txtDummy = this.Controls.Add<SboEditText>(Definitions.TXT_DUMMY_ID);
             this.m_txtDummy.Location = new System.Drawing.Point(-10, -10);
             this.m_txtDummy.Size = new System.Drawing.Size(1, 1);
             this.m_txtDummy.AffectsFormMode = false;
-            this.m_itemCodeEditText = Controls.Add<SboEditText>("PMX_0022");
+            this.m_itemCodeEditText = Controls.Add<SboEditText>(Definitions.ITEM_CODE_EDIT_TEXT_ID);
             this.m_itemCodeEditText.Location = new System.Drawing.Point(Definitions.X_LOCATION_LEFT_EDIT_TEXT, 5);
             this.m_itemCodeEditText.Size = new System.Drawing.Size(Definitions.WIDTH_LEFT_EDIT_TEXT, 14);
             this.m_itemCodeEditText.Enabled = false;
 
-            this.m_itemCodeStaticText = Controls.Add<SboStaticText>("PMX_0020");
+            this.m_itemCodeStaticText = Controls.Add<SboStaticText>(Definitions.ITEM_CODE_CODE_STATIC_TEXT_ID);
             this.m_itemCodeStaticText.Location = new System.Drawing.Point(5, 5);
             this.m_itemCodeStaticText.Size = new System.Drawing.Size(80, 14);
-            this.m_itemCodeStaticText.LinkTo = "PMX_0022";
+            this.m_itemCodeStaticText.LinkTo = Definitions.ITEM_CODE_EDIT_TEXT_ID;
             this.m_itemCodeStaticText.Caption = "Item code";
             this.m_itemCodeStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblItemCode";
 
-            this.m_itemLinkedButton = Controls.Add<SboLinkedButton>("PMX_0021");
+            this.m_itemLinkedButton = Controls.Add<SboLinkedButton>(Definitions.ITEM_CODE_LINKED_BUTTON_ID);
             this.m_itemLinkedButton.Location = new System.Drawing.Point(Definitions.X_LOCATION_LEFT_EDIT_TEXT - 15, 6);
             this.m_itemLinkedButton.LinkedBusinessObject = SboBusinessObjectType.boItems;
-            this.m_itemLinkedButton.LinkTo = "PMX_0022";
+            this.m_itemLinkedButton.LinkTo = Definitions.ITEM_CODE_EDIT_TEXT_ID;
             this.m_itemLinkedButton.Size = new System.Drawing.Size(9, 9);
 
-            this.m_itemNameEditText = Controls.Add<SboEditText>("PMX_0023");
+            this.m_itemNameEditText = Controls.Add<SboEditText>(Definitions.ITEM_NAME_EDIT_TEXT_ID);
             this.m_itemNameEditText.Location = new System.Drawing.Point(Definitions.X_LOCATION_LEFT_EDIT_TEXT, 20);
             this.m_itemNameEditText.Size = new System.Drawing.Size(Definitions.WIDTH_LEFT_EDIT_TEXT, 14);
-            this.m_itemNameEditText.LinkTo = "PMX_0024";
+            this.m_itemNameEditText.LinkTo = Definitions.ITEM_NAME_STATIC_TEXT_ID;
             this.m_itemNameEditText.Enabled = false;
 
-            this.m_itemNameStaticText = Controls.Add<SboStaticText>("PMX_0024");
+            this.m_itemNameStaticText = Controls.Add<SboStaticText>(Definitions.ITEM_NAME_STATIC_TEXT_ID);
             this.m_itemNameStaticText.Location = new System.Drawing.Point(5, 20);
             this.m_itemNameStaticText.Size = new System.Drawing.Size(80, 14);
-            this.m_itemNameStaticText.LinkTo = "PMX_0023";
+            this.m_itemNameStaticText.LinkTo = Definitions.ITEM_NAME_EDIT_TEXT_ID;
             this.m_itemNameStaticText.Caption = "Item name";
             this.m_itemNameStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblItemName";
 
-            this.m_numberEditText = Controls.Add<SboEditText>("PMX_0030");
+            this.m_numberEditText = Controls.Add<SboEditText>(Definitions.NUMBER_EDIT_TEXT_ID);
             this.m_numberEditText.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 5);
             this.m_numberEditText.Size = new System.Drawing.Size(100, 14);
-            this.m_numberEditText.LinkTo = "PMX_0029";
+            this.m_numberEditText.LinkTo = Definitions.NUMBER_STATIC_TEXT_ID;
             this.m_numberEditText.Enabled = false;
 
-            this.m_numberStaticText = Controls.Add<SboStaticText>("PMX_0029");
+            this.m_numberStaticText = Controls.Add<SboStaticText>(Definitions.NUMBER_STATIC_TEXT_ID);
             this.m_numberStaticText.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT, 5);
             this.m_numberStaticText.Size = new System.Drawing.Size(55, 14);
-            this.m_numberStaticText.LinkTo = "PMX_0030";
+            this.m_numberStaticText.LinkTo = Definitions.NUMBER_EDIT_TEXT_ID;
             this.m_numberStaticText.Caption = "Number";
             this.m_numberStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblNumber";
 
-            this.m_statusComboBox = Controls.Add<SboComboBox>("PMX_0028");
+            this.m_statusComboBox = Controls.Add<SboComboBox>(Definitions.STATUS_COMBO_ID);
             this.m_statusComboBox.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 20);
             this.m_statusComboBox.Size = new System.Drawing.Size(100, 14);
             this.m_statusComboBox.Enabled = false;
             this.m_statusComboBox.DisplayValidValueDescription = true;
 
-            this.m_statusStaticText = Controls.Add<SboStaticText>("PMX_0027");
+            this.m_statusStaticText = Controls.Add<SboStaticText>(Definitions.STATUS_STATIC_TEXT_ID);
             this.m_statusStaticText.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT, 20);
             this.m_statusStaticText.Size = new System.Drawing.Size(55, 14);
-            this.m_statusStaticText.LinkTo = "PMX_0028";
+            this.m_statusStaticText.LinkTo = Definitions.STATUS_COMBO_ID;
             this.m_statusStaticText.Caption = "Status";
             this.m_statusStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblStatus";
 
-            this.m_priorityComboBox = Controls.Add<SboComboBox>("PMX_0026");
+            this.m_priorityComboBox = Controls.Add<SboComboBox>(Definitions.PRIORITY_EDIT_TEXT_ID);
             this.m_priorityComboBox.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 35);
             this.m_priorityComboBox.Size = new System.Drawing.Size(100, 14);
-            this.m_priorityComboBox.LinkTo = "PMX_0025";
+            this.m_priorityComboBox.LinkTo = Definitions.PRIORITY_STATIC_TEXT_ID;
             this.m_priorityComboBox.Enabled = false;
             this.m_priorityComboBox.DisplayValidValueDescription = true;
 
-            this.m_priorityStaticText = Controls.Add<SboStaticText>("PMX_0025");
+            this.m_priorityStaticText = Controls.Add<SboStaticText>(Definitions.PRIORITY_STATIC_TEXT_ID);
             this.m_priorityStaticText.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT, 35);
             this.m_priorityStaticText.Size = new System.Drawing.Size(55, 14);
-            this.m_priorityStaticText.LinkTo = "PMX_0026";
+            this.m_priorityStaticText.LinkTo = Definitions.PRIORITY_EDIT_TEXT_ID;
             this.m_priorityStaticText.Caption = "Priority";
             this.m_priorityStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblPriority";
 
-            this.m_weighStrategyEditText = Controls.Add<SboEditText>("PMX_0032");
+            this.m_weighStrategyEditText = Controls.Add<SboEditText>(Definitions.WEIGH_STRATEGY_TEXT_ID);
             this.m_weighStrategyEditText.Location = new System.Drawing.Point(Definitions.X_LOCATION_LEFT_EDIT_TEXT, 50);
             this.m_weighStrategyEditText.Size = new System.Drawing.Size(100, 14);
-            this.m_weighStrategyEditText.LinkTo = "PMX_0031";
+            this.m_weighStrategyEditText.LinkTo = Definitions.WEIGH_STRATEGY_STATIC_TEXT_ID;
             this.m_weighStrategyEditText.Enabled = false;
 
-            this.m_weighStrategyStaticText = Controls.Add<SboStaticText>("PMX_0031");
+            this.m_weighStrategyStaticText = Controls.Add<SboStaticText>(Definitions.WEIGH_STRATEGY_STATIC_TEXT_ID);
             this.m_weighStrategyStaticText.Location = new System.Drawing.Point(5, 50);
             this.m_weighStrategyStaticText.Size = new System.Drawing.Size(75, 14);
-            this.m_weighStrategyStaticText.LinkTo = "PMX_0032";
+            this.m_weighStrategyStaticText.LinkTo = Definitions.WEIGH_STRATEGY_TEXT_ID;
             this.m_weighStrategyStaticText.Caption = "Weigh strategy";
             this.m_weighStrategyStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblWeighStrategy";
 
-            this.m_dueDateEditText = Controls.Add<SboEditText>("PMX_0034");
+            this.m_dueDateEditText = Controls.Add<SboEditText>(Definitions.DUE_DATE_EDIT_TEXT_ID);
             this.m_dueDateEditText.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 50);
             this.m_dueDateEditText.Size = new System.Drawing.Size(100, 14);
-            this.m_dueDateEditText.LinkTo = "PMX_0033";
+            this.m_dueDateEditText.LinkTo = Definitions.DUE_DATE_STATIC_TEXT_ID;
             this.m_dueDateEditText.Enabled = false;
             this.m_dueDateEditText.BindToDataSource("", Definitions.USER_DATA_DUE_DATE);
 
-            this.m_duedateStaticText = Controls.Add<SboStaticText>("PMX_0033");
+            this.m_duedateStaticText = Controls.Add<SboStaticText>(Definitions.DUE_DATE_STATIC_TEXT_ID);
             this.m_duedateStaticText.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT, 50);
             this.m_duedateStaticText.Size = new System.Drawing.Size(55, 14);
-            this.m_duedateStaticText.LinkTo = "PMX_0034";
+            this.m_duedateStaticText.LinkTo = Definitions.DUE_DATE_EDIT_TEXT_ID;
             this.m_duedateStaticText.Caption = "Due Date";
             this.m_duedateStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblDueDate";
 
-            this.m_productionOrderEditText = Controls.Add<SboEditText>("PMX_0037");
+            this.m_productionOrderEditText = Controls.Add<SboEditText>(Definitions.PRODUCTION_ORDER_EDIT_TEXT_ID);
             m_productionOrderEditText.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 65);
             m_productionOrderEditText.Size = new System.Drawing.Size(100, 14);
             m_productionOrderEditText.Enabled = false;
@@ -432,36 +432,36 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             // A 1-pixel-wide box over the production order number that holds the DocEntry. It must
             // stay visible because the production order link button resolves its target through
             // it.
-            this.m_productionOrderDocEntryEditText = Controls.Add<SboEditText>("PMX_0040");
+            this.m_productionOrderDocEntryEditText = Controls.Add<SboEditText>(Definitions.PRODUCTION_ORDER_DOC_ENTRY_EDIT_TEXT_ID);
             m_productionOrderDocEntryEditText.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 65);
             m_productionOrderDocEntryEditText.Size = new System.Drawing.Size(1, 14);
             m_productionOrderDocEntryEditText.Visible = true;
             m_productionOrderDocEntryEditText.Enabled = false;
 
-            this.m_productionOrderStaticText = Controls.Add<SboStaticText>("PMX_0035");
+            this.m_productionOrderStaticText = Controls.Add<SboStaticText>(Definitions.PRODUCTION_ORDER_STATIC_TEXT_ID);
             m_productionOrderStaticText.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT, 65);
             m_productionOrderStaticText.Size = new System.Drawing.Size(60, 14);
-            m_productionOrderStaticText.LinkTo = "PMX_0037";
+            m_productionOrderStaticText.LinkTo = Definitions.PRODUCTION_ORDER_EDIT_TEXT_ID;
             m_productionOrderStaticText.Caption = "Prod. order";
             m_productionOrderStaticText.LocalizationKey = "Logex.AddOn.WeighOrder.LblProductionOrder";
 
-            this.m_productionOrderLink = Controls.Add<SboLinkedButton>("PMX_0036");
+            this.m_productionOrderLink = Controls.Add<SboLinkedButton>(Definitions.PRODUCTION_ORDER_LINK_ID);
             m_productionOrderLink.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT + 75, 67);
             m_productionOrderLink.LinkedBusinessObject = SboBusinessObjectType.oProductionOrder;
             // Links through the hidden DocEntry box rather than the DocNum shown in PMX_0037.
-            m_productionOrderLink.LinkTo = "PMX_0040";
+            m_productionOrderLink.LinkTo = Definitions.PRODUCTION_ORDER_DOC_ENTRY_EDIT_TEXT_ID;
             m_productionOrderLink.Size = new System.Drawing.Size(9, 9);
 
-            this.m_btnLinkWeighRooms = Controls.Add<SboButton>("PMX_T_001");
+            this.m_btnLinkWeighRooms = Controls.Add<SboButton>(Definitions.BTN_LINK_WEIGH_ROOMS_ID);
             m_btnLinkWeighRooms.Location = new System.Drawing.Point(Definitions.X_LOCATION_LEFT_EDIT_TEXT, 65);
             m_btnLinkWeighRooms.Size = new System.Drawing.Size(16, 14);
             m_btnLinkWeighRooms.Caption = "...";
             m_btnLinkWeighRooms.Click += m_btnLinkWeighRooms_Click;
 
-            this.m_weighRoomStaticText = Controls.Add<SboStaticText>("PMX_0039");
+            this.m_weighRoomStaticText = Controls.Add<SboStaticText>(Definitions.WEIGH_ROOM_STATIC_TEXT_ID);
             m_weighRoomStaticText.Location = new System.Drawing.Point(5, 65);
             m_weighRoomStaticText.Size = new System.Drawing.Size(100, 14);
-            m_weighRoomStaticText.LinkTo = "PMX_0038";
+            m_weighRoomStaticText.LinkTo = Definitions.WEIGH_ROOM_COMBO_ID;
             m_weighRoomStaticText.Caption = "Weigh room";
             m_weighRoomStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblWeighRoom";
 
@@ -497,44 +497,44 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
 
             this.m_itemsDataTable = this.DataTables.Add(Definitions.ITEMS_DATA_TABLE_ID);
 
-            this.m_itemsMatrix = Controls.Add<SboMatrix>("PMX_0011");
+            this.m_itemsMatrix = Controls.Add<SboMatrix>(Definitions.ITEMS_MATRIX_ID);
             this.m_itemsMatrix.Location = new System.Drawing.Point(10, 105);
             this.m_itemsMatrix.Size = new System.Drawing.Size(500, 225);
             this.m_itemsMatrix.SelectionMode = SboMatrixSelectionMode.msmNone;
             this.m_itemsMatrix.LocalizationKey = "Logex.AddOn.WeighOrderForm.MatrixItems";
 
-            this.m_itemsMatrixLineNumberColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>("PMX_0012");
+            this.m_itemsMatrixLineNumberColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>(Definitions.ITEMS_MATRIX_LINE_NUM_COLUMN_ID);
             this.m_itemsMatrixLineNumberColumn.Title = "#";
             this.m_itemsMatrixLineNumberColumn.Width = 30;
             this.m_itemsMatrixLineNumberColumn.Editable = false;
 
-            this.m_itemsMatrixItemCodeColumn = this.m_itemsMatrix.Columns.Add<SboMatrixLinkedButtonColumn>("PMX_0013");
+            this.m_itemsMatrixItemCodeColumn = this.m_itemsMatrix.Columns.Add<SboMatrixLinkedButtonColumn>(Definitions.ITEMS_MATRIX_ITEM_CODE_COLUMN_ID);
             this.m_itemsMatrixItemCodeColumn.Title = "Item Code";
             this.m_itemsMatrixItemCodeColumn.Width = 80;
             this.m_itemsMatrixItemCodeColumn.Editable = false;
             this.m_itemsMatrixItemCodeColumn.LinkedBusinessObject = SboBusinessObjectType.boItems;
 
-            this.m_itemsMatrixDescriptionColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>("PMX_0014");
+            this.m_itemsMatrixDescriptionColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>(Definitions.ITEMS_MATRIX_DESCRIPTION_COLUMN_ID);
             this.m_itemsMatrixDescriptionColumn.Title = "Item Description";
             this.m_itemsMatrixDescriptionColumn.Width = 80;
             this.m_itemsMatrixDescriptionColumn.Editable = false;
 
-            this.m_itemsMatrixQuantityToWeighColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>("PMX_1015");
+            this.m_itemsMatrixQuantityToWeighColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>(Definitions.ITEMS_MATRIX_QUANTITY_TO_WEIGH_COLUMN_ID);
             this.m_itemsMatrixQuantityToWeighColumn.Title = "Qty. to weigh";
             this.m_itemsMatrixQuantityToWeighColumn.Width = 80;
             this.m_itemsMatrixQuantityToWeighColumn.Editable = false;
 
-            this.m_itemsMatrixWeighedQuantityColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>("PMX_0016");
+            this.m_itemsMatrixWeighedQuantityColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>(Definitions.ITEMS_MATRIX_WEIGHED_QUANTITY_COLUMN_ID);
             this.m_itemsMatrixWeighedQuantityColumn.Title = "Picked Qty";
             this.m_itemsMatrixWeighedQuantityColumn.Width = 80;
             this.m_itemsMatrixWeighedQuantityColumn.Editable = false;
 
-            this.m_itemsMatrixOpenQuantityColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>("PMX_0017");
+            this.m_itemsMatrixOpenQuantityColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>(Definitions.ITEMS_MATRIX_OPEN_QUANTITY_COLUMN_ID);
             this.m_itemsMatrixOpenQuantityColumn.Title = "Open Qty.";
             this.m_itemsMatrixOpenQuantityColumn.Width = 80;
             this.m_itemsMatrixOpenQuantityColumn.Editable = false;
 
-            this.m_itemsMatrixUomColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>("PMX_0018");
+            this.m_itemsMatrixUomColumn = this.m_itemsMatrix.Columns.Add<SboMatrixEditTextColumn>(Definitions.ITEMS_MATRIX_UOM_COLUMN_ID);
             this.m_itemsMatrixUomColumn.Title = "Uom";
             this.m_itemsMatrixUomColumn.Width = 80;
             this.m_itemsMatrixUomColumn.Editable = false;
@@ -573,7 +573,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             // Settings are turned off while the matrix uid is changed and turned on again, so the
             // form settings apply to the items matrix.
             this.InternalSboFormObject.Settings.Enabled = false;
-            this.InternalSboFormObject.Settings.MatrixUID = "PMX_0011";
+            this.InternalSboFormObject.Settings.MatrixUID = Definitions.ITEMS_MATRIX_ID;
             this.InternalSboFormObject.Settings.Enabled = true;
 
 

@@ -9,6 +9,7 @@ using Fensanix.Foundation.SboGui.Controls;
 using Fensanix.Foundation.SboGui.Controls.Matrix;
 using Fensanix.Foundation.SboGui.Data;
 using Fensanix.Sbo.Logex.Data.Providers;
+using Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Definitions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -19,7 +20,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
   /// <summary>
   /// Opened as a blocking form, so the caller waits until the user closes it.
   /// </summary>
-  [SboForm(SboFormLoadType.Blocking, "PMX_DORDAVAN_1")]
+  [SboForm(SboFormLoadType.Blocking, PmxFormTypeDordavan.WEIHG_ROOM_SELECTION)]
   public class PmxDordavanWeighRoomSelectionForm : SboForm
   {
     #region Logger
