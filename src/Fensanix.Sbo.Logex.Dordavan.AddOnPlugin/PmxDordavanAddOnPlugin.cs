@@ -84,7 +84,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin
 
       // The PMX_ROOT popup is created under the add-on menu, and PMX_0031 is then nested under it
       // with the same localized caption.
-      MenuItem rootMenuItem2 = SboApplicationHelper.AddMenuItem(
+      MenuItem pmxRootMenuItem = SboApplicationHelper.AddMenuItem(
           application,
           rootMenuItem, "PMX_ROOT",
           LocalizerHelper.GetMessage(
@@ -94,7 +94,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin
 
       SboApplicationHelper.AddMenuItem(
           application,
-          rootMenuItem2, "PMX_0031",
+          pmxRootMenuItem, "PMX_0031",
           LocalizerHelper.GetMessage(
               AddOn.ScreenLocalizer,
               "Logex.AddOn.Menu.Root"),
@@ -107,7 +107,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin
         // to be deployed beside the plugin DLL.
         string iconpath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Resources\\Fensanix.jpg");
 
-        rootMenuItem2.Image = iconpath;
+        pmxRootMenuItem.Image = iconpath;
       }
       catch (Exception ex)
       {

@@ -8,6 +8,6 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Definitions
         /// <summary>
         /// Weighing room selection form.
         /// </summary>
-        public const string WEIHG_ROOM_SELECTION = "PMX_DORDAVAN_1";
+        public const string WEIGH_ROOM_SELECTION = "PMX_DORDAVAN_1";
     }
 }

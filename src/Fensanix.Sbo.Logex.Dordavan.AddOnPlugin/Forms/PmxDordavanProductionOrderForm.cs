@@ -27,7 +27,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
     internal static class Definitions
     {
       public const string WAREHOUSE_EDIT_TEXT_ID = "78";      
-      public const string BTN_PRE_PRINT_ITREM_LABELS = "PMX_B_06";
+      public const string BTN_PRE_PRINT_ITEM_LABELS = "PMX_B_06";
       public const string BTN_CREATE_WEIGH_ORDER = "DORDAVAN_B_01";
       public const string BTN_GEN_WEIGH_ORDER = "PMX_B_02";
       public const string OK_BUTTON_ID = "1";
@@ -63,31 +63,31 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
       List<KeyValuePair<int, string[]>> conflyctingItemsList;
       // The Mod_TNT license decides which existing button the new button is placed next to.
       bool TNTLicensed = Parent.LicenseClient.ClientIsLicensed("Mod_TNT", out conflyctingItemsList);
-      SboControl okButton = null;
+      SboControl neighborButton = null;
       if (TNTLicensed)
       {
-        okButton = Controls.Get<SboButton>(Definitions.BTN_PRE_PRINT_ITREM_LABELS);
+        neighborButton = Controls.Get<SboButton>(Definitions.BTN_PRE_PRINT_ITEM_LABELS);
       }
       else
       {
-        okButton = Controls.Get<SboButton>(Definitions.OK_BUTTON_ID);
+        neighborButton = Controls.Get<SboButton>(Definitions.OK_BUTTON_ID);
       }
 
 
-      SboButton countButton = Controls.Get<SboButton>(Definitions.BTN_GEN_WEIGH_ORDER);
-      SboButton oldcancelButton = Controls.Get<SboButton>(Definitions.OK_BUTTON_ID);
+      SboButton genWeighOrderButton = Controls.Get<SboButton>(Definitions.BTN_GEN_WEIGH_ORDER);
+      SboButton okButton = Controls.Get<SboButton>(Definitions.OK_BUTTON_ID);
 
       // The old generate button PMX_B_02 is hidden and replaced by the Dordavan button, which gets
       // the caption below.
-      countButton.Visible = false;
+      genWeighOrderButton.Visible = false;
       m_btnCreateWeighOrderDordavan = Controls.Add<SboButton>(Definitions.BTN_CREATE_WEIGH_ORDER);
-      m_btnCreateWeighOrderDordavan.Size = new Size(120, oldcancelButton.Height);
+      m_btnCreateWeighOrderDordavan.Size = new Size(120, okButton.Height);
       // With Mod_TNT licensed, the button goes 5 pixels to the left of PMX_B_06. Otherwise it is
       // anchored 125 pixels from the form's right edge, on the row of button "1".
       m_btnCreateWeighOrderDordavan.Location = 
         TNTLicensed ? 
-        okButton.Location + new Size(-((m_btnCreateWeighOrderDordavan.Width) + 5), 0) :
-        new Point(this.Width - 125, oldcancelButton.Location.Y);
+        neighborButton.Location + new Size(-((m_btnCreateWeighOrderDordavan.Width) + 5), 0) :
+        new Point(this.Width - 125, okButton.Location.Y);
       m_btnCreateWeighOrderDordavan.LinkTo = Definitions.OK_BUTTON_ID;
       m_btnCreateWeighOrderDordavan.Caption = "Create weigh order";
       m_btnCreateWeighOrderDordavan.LocalizationKey = "Logex.AddOn.ProductionOrderForm.BtnCreateWeighOrder";
@@ -104,7 +104,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
       // currently shown on the form.
       SboDBDataSource dataSource = DBDataSources.Get("OWOR");
       int productionOrderEntry = Convert.ToInt32(dataSource.GetValue("DocEntry", 0));
-      List<PmxWeighOrder> weighOrders = GetOpenWeightOrder(productionOrderEntry);
+      List<PmxWeighOrder> weighOrders = GetOpenWeighOrders(productionOrderEntry);
 
       // If open weigh orders exist, the first one returned is opened and no new weigh order is
       // created.
@@ -199,7 +199,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
     /// Returns the weigh orders linked to the production order, with the true flag passed to the
     /// provider. The list may be empty but is never null unless the provider returns null.
     /// </summary>
-    private static List<PmxWeighOrder> GetOpenWeightOrder(int productionOrderDocEntry)
+    private static List<PmxWeighOrder> GetOpenWeighOrders(int productionOrderDocEntry)
     {
       List<PmxWeighOrder> weighOrders = new List<PmxWeighOrder>();
       using (var transactionScope = PmxDbConnection.GetNewTransactionScope())

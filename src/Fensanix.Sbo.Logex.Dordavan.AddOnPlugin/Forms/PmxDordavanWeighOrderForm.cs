@@ -491,7 +491,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             this.m_printWeighOrderButton.Location = new System.Drawing.Point(
                 this.m_closeButton.Location.X - this.m_printWeighOrderButton.Size.Width - 10,
                 this.m_okButton.Location.Y);
-            this.m_printWeighOrderButton.Click += this.m_printPickListButton_Click;
+            this.m_printWeighOrderButton.Click += this.m_printWeighOrderButton_Click;
             this.m_printWeighOrderButton.Caption = "Print";
             this.m_printWeighOrderButton.LocalizationKey = "Logex.AddOn.WeighOrderForm.BtnPrint";
 
@@ -612,7 +612,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
         /// </summary>
         /// <param name="sender">The object that raised the event. </param>
         /// <param name="e">The event arguments. </param>
-        private void m_printPickListButton_Click(object sender, SboButtonEventArgs e)
+        private void m_printWeighOrderButton_Click(object sender, SboButtonEventArgs e)
         {
             // Reloaded before the report form opens, so the screen matches the data being printed.
             this.LoadFormData(this.WeighOrderEntry.Value);

@@ -20,7 +20,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
   /// <summary>
   /// Opened as a blocking form, so the caller waits until the user closes it.
   /// </summary>
-  [SboForm(SboFormLoadType.Blocking, PmxFormTypeDordavan.WEIHG_ROOM_SELECTION)]
+  [SboForm(SboFormLoadType.Blocking, PmxFormTypeDordavan.WEIGH_ROOM_SELECTION)]
   public class PmxDordavanWeighRoomSelectionForm : SboForm
   {
     #region Logger
