@@ -105,7 +105,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin
       {
         // The icon path is resolved next to the executing assembly, so Resources\Fensanix.jpg has
         // to be deployed beside the plugin DLL.
-        string iconpath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Resources\\Fensanix.jpg");
+        string iconpath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources\\Fensanix.jpg");
 
         pmxRootMenuItem.Image = iconpath;
       }
@@ -113,7 +113,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin
       {
         // A missing or unreadable image is only logged, so the menu still loads without its icon.
         s_log.Error("", ex);
-        s_log.ErrorFormat("Load image failed. Path: '{0}'", Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Resources\\Fensanix.jpg"));
+        s_log.ErrorFormat("Load image failed. Path: '{0}'", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources\\Fensanix.jpg"));
       }
     }
 

@@ -162,19 +162,6 @@ namespace Fensanix.Sbo.Logex.Data.Providers
         }
     }
 
-    /// <summary>
-    /// The steps of production orders.
-    /// </summary>
-    public class PmxProductionOrderStepListProvider
-    {
-        public PmxProductionOrderStepListProvider(PmxDbConnection connection)
-        {
-            Connection = connection;
-        }
-
-        protected PmxDbConnection Connection { get; }
-    }
-
     public class PmxExtensionProvider : PmxBusinessObjectProvider<PmxExtension>
     {
         public PmxExtensionProvider(PmxDbConnection connection) : base(connection) { }

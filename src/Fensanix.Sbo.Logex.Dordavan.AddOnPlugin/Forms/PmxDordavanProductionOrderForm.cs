@@ -86,7 +86,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
       // anchored 125 pixels from the form's right edge, on the row of button "1".
       m_btnCreateWeighOrderDordavan.Location = 
         TNTLicensed ? 
-        neighborButton.Location + new Size(-((m_btnCreateWeighOrderDordavan.Width) + 5), 0) :
+        neighborButton.Location + new Size(-(m_btnCreateWeighOrderDordavan.Width + 5), 0) :
         new Point(this.Width - 125, okButton.Location.Y);
       m_btnCreateWeighOrderDordavan.LinkTo = Definitions.OK_BUTTON_ID;
       m_btnCreateWeighOrderDordavan.Caption = "Create weigh order";
@@ -201,7 +201,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
     /// </summary>
     private static List<PmxWeighOrder> GetOpenWeighOrders(int productionOrderDocEntry)
     {
-      List<PmxWeighOrder> weighOrders = new List<PmxWeighOrder>();
+      List<PmxWeighOrder> weighOrders;
       using (var transactionScope = PmxDbConnection.GetNewTransactionScope())
       {
         using (var dbConn = PmxDbConnectionMgr.GI.GetOpenSboConnection())

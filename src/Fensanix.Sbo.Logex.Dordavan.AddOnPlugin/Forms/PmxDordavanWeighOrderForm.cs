@@ -667,7 +667,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
                         orderClause.Append(
                             SqlCommandHelper.EscapeTableColumnName("PMX_WOHE", "DocEntry"));
 
-                        var orderedWeighOrders = new System.Collections.Generic.List<PmxWeighOrder>();
+                        var orderedWeighOrders = new List<PmxWeighOrder>();
                         PmxInternalBusinessObjectHelper.GetBOsByWhereClause(s_log, dbConn, typeof(PmxWeighOrder),
                             null, orderClause.ToString(), 1, false, orderedWeighOrders);
 
@@ -720,7 +720,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
                         // entry. For example, with entries 3, 7 and 9 and 9 shown, 7 is loaded.
                         orderClause.Append(" DESC");
 
-                        var wos = new System.Collections.Generic.List<PmxWeighOrder>();
+                        var wos = new List<PmxWeighOrder>();
                         PmxInternalBusinessObjectHelper.GetBOsByWhereClause(s_log, dbConn, typeof(PmxWeighOrder),
                             whereClauses.ToString(), orderClause.ToString(), 1, false, wos);
 
@@ -771,7 +771,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
                         orderClause.Append(
                             SqlCommandHelper.EscapeTableColumnName("PMX_WOHE", "DocEntry"));
 
-                        var wos = new System.Collections.Generic.List<PmxWeighOrder>();
+                        var wos = new List<PmxWeighOrder>();
                         PmxInternalBusinessObjectHelper.GetBOsByWhereClause(s_log, dbConn, typeof(PmxWeighOrder),
                             whereClauses.ToString(), orderClause.ToString(), 1, false, wos);
 
@@ -812,7 +812,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
                         // Descending order with a limit of 1 gives the highest DocEntry.
                         orderClause.Append(" DESC");
 
-                        var orderedWeighOrders = new System.Collections.Generic.List<PmxWeighOrder>();
+                        var orderedWeighOrders = new List<PmxWeighOrder>();
                         PmxInternalBusinessObjectHelper.GetBOsByWhereClause(s_log, dbConn, typeof(PmxWeighOrder),
                             null, orderClause.ToString(), 1, false, orderedWeighOrders);
 
@@ -950,20 +950,6 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
         {
             try
             {
-                var weighItems = new System.Collections.ObjectModel.Collection<string>();
-                // The list of distinct item codes is built here but never read later in this
-                // method.
-                if (weighOrder != null)
-                {
-                    foreach (PmxWeighOrderLine item in weighOrder.Lines)
-                    {
-                        if (!weighItems.Contains(item.ItemCode))
-                        {
-                            weighItems.Add(item.ItemCode);
-                        }
-                    }
-                }
-
                 using (new SboForm.Freezer(this))
                 {
                     // A null order means clearing for Find mode. The header fields become editable
@@ -1174,10 +1160,10 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             // Only the statuses 'O' and 'C' are offered. Their labels come from the keys
             // "PmxDocumentStatus.O" and "PmxDocumentStatus.C".
             this.m_statusComboBox.ValidValues.Add(
-                'O'.ToString(),
+                "O",
                 LocalizerHelper.GetMessageWithParameterizedKey(this.Parent.ScreenLocalizer, "PmxDocumentStatus.{0}", 'O'));
             this.m_statusComboBox.ValidValues.Add(
-                'C'.ToString(),
+                "C",
                 LocalizerHelper.GetMessageWithParameterizedKey(this.Parent.ScreenLocalizer, "PmxDocumentStatus.{0}", 'C'));
 
             // The empty choice is selected last, after the real values are added, so the Find form

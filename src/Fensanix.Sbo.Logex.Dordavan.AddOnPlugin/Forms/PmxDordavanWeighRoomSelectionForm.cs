@@ -8,7 +8,6 @@ using Fensanix.Foundation.SboGui.Attributes;
 using Fensanix.Foundation.SboGui.Controls;
 using Fensanix.Foundation.SboGui.Controls.Matrix;
 using Fensanix.Foundation.SboGui.Data;
-using Fensanix.Sbo.Logex.Data.Providers;
 using Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Definitions;
 using System;
 using System.Collections.Generic;
@@ -235,9 +234,6 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
     {
       try
       {
-        // This provider is created but never used below.
-        PmxProductionOrderStepListProvider provider = new PmxProductionOrderStepListProvider(Parent.SboConnection);
-
         string query = SboCommands.GetQueryGetLinkedWeigRooms(m_docEntry, Parent.SboConnection.DbTool);
         m_DataTable.ExecuteQuery(query);
         RefreshFormData();
