@@ -331,7 +331,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             this.m_itemCodeEditText.Size = new System.Drawing.Size(Definitions.WIDTH_LEFT_EDIT_TEXT, 14);
             this.m_itemCodeEditText.Enabled = false;
 
-            this.m_itemCodeStaticText = Controls.Add<SboStaticText>(Definitions.ITEM_CODE_CODE_STATIC_TEXT_ID);
+            this.m_itemCodeStaticText = Controls.Add<SboStaticText>(Definitions.ITEM_CODE_STATIC_TEXT_ID);
             this.m_itemCodeStaticText.Location = new System.Drawing.Point(5, 5);
             this.m_itemCodeStaticText.Size = new System.Drawing.Size(80, 14);
             this.m_itemCodeStaticText.LinkTo = Definitions.ITEM_CODE_EDIT_TEXT_ID;
@@ -383,7 +383,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             this.m_statusStaticText.Caption = "Status";
             this.m_statusStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblStatus";
 
-            this.m_priorityComboBox = Controls.Add<SboComboBox>(Definitions.PRIORITY_EDIT_TEXT_ID);
+            this.m_priorityComboBox = Controls.Add<SboComboBox>(Definitions.PRIORITY_COMBO_ID);
             this.m_priorityComboBox.Location = new System.Drawing.Point(Definitions.COLUMN_2_EDIT_LEFT, 35);
             this.m_priorityComboBox.Size = new System.Drawing.Size(100, 14);
             this.m_priorityComboBox.LinkTo = Definitions.PRIORITY_STATIC_TEXT_ID;
@@ -393,7 +393,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             this.m_priorityStaticText = Controls.Add<SboStaticText>(Definitions.PRIORITY_STATIC_TEXT_ID);
             this.m_priorityStaticText.Location = new System.Drawing.Point(Definitions.COLUMN_2_LABEL_LEFT, 35);
             this.m_priorityStaticText.Size = new System.Drawing.Size(55, 14);
-            this.m_priorityStaticText.LinkTo = Definitions.PRIORITY_EDIT_TEXT_ID;
+            this.m_priorityStaticText.LinkTo = Definitions.PRIORITY_COMBO_ID;
             this.m_priorityStaticText.Caption = "Priority";
             this.m_priorityStaticText.LocalizationKey = "Logex.AddOn.WeighOrderForm.LblPriority";
 
@@ -1477,7 +1477,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
 
             public const string ITEMS_MATRIX_UOM_COLUMN_ID = "PMX_0018";
 
-            public const string ITEM_CODE_CODE_STATIC_TEXT_ID = "PMX_0020";
+            public const string ITEM_CODE_STATIC_TEXT_ID = "PMX_0020";
 
             public const string ITEM_CODE_LINKED_BUTTON_ID = "PMX_0021";
 
@@ -1489,7 +1489,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
 
             public const string PRIORITY_STATIC_TEXT_ID = "PMX_0025";
 
-            public const string PRIORITY_EDIT_TEXT_ID = "PMX_0026";
+            public const string PRIORITY_COMBO_ID = "PMX_0026";
 
             public const string STATUS_STATIC_TEXT_ID = "PMX_0027";
 
