@@ -42,7 +42,7 @@ namespace Dordavan.Tests
             Link("6", "R1");
             Assert.Equal(new[] { "N|1|1|5|R'2" }, m_db.Rows("SELECT Canceled, UserSign, Version, WeighOrderDocEntry, WeighRoomCode FROM PMX_DORDAVAN_LWOWR WHERE WeighOrderDocEntry = 5"));
             Assert.Equal(new[] { "|1|R'2|Room 2|Y", "|2|R1|Room 1|N" },
-                m_db.Rows(SboCommands.GetQueryGetLinkedWeigRooms("5", m_conn.DbTool)).ConvertAll(r => r.Substring(r.IndexOf('|'))));
+                m_db.Rows(SboCommands.GetQueryGetLinkedWeighRooms("5", m_conn.DbTool)).ConvertAll(r => r.Substring(r.IndexOf('|'))));
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace Dordavan.Tests
             Link("5", "R1");
             Link("5", "R'2");
             Link("6", "R1");
-            Assert.Equal(new[] { "R1", "R'2" }, m_db.Rows(SboCommands.GetQueryGetLinkedWeigRoomsForDocEntry("5", m_conn.DbTool)));
+            Assert.Equal(new[] { "R1", "R'2" }, m_db.Rows(SboCommands.GetQueryGetLinkedWeighRoomsForDocEntry("5", m_conn.DbTool)));
             m_db.Execute(SboCommands.GetQueryDeleteWeighRoomLinks("5", new List<string> { "R1", "R3" }, m_conn.DbTool));
             Assert.Equal(new[] { "5|R'2", "6|R1" }, m_db.Rows("SELECT WeighOrderDocEntry, WeighRoomCode FROM PMX_DORDAVAN_LWOWR ORDER BY WeighOrderDocEntry"));
         }

@@ -234,7 +234,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
     {
       try
       {
-        string query = SboCommands.GetQueryGetLinkedWeigRooms(m_docEntry, Parent.SboConnection.DbTool);
+        string query = SboCommands.GetQueryGetLinkedWeighRooms(m_docEntry, Parent.SboConnection.DbTool);
         m_DataTable.ExecuteQuery(query);
         RefreshFormData();
         // Flushing right after loading makes the matrix and the data table agree before any
@@ -281,7 +281,7 @@ namespace Fensanix.Sbo.Logex.Dordavan.AddOnPlugin.Forms
             }
           }
 
-          string query = SboCommands.GetQueryGetLinkedWeigRoomsForDocEntry(m_docEntry, Parent.SboConnection.DbTool);
+          string query = SboCommands.GetQueryGetLinkedWeighRoomsForDocEntry(m_docEntry, Parent.SboConnection.DbTool);
           using (ISboRecordset existingLinks = SboRecordsetHelper.RunQuery(
                                                            s_log,
                                                            query, Parent.SboConnection))

@@ -21,7 +21,7 @@ namespace Fensanix.Sbo.Logex.Dordavan
         /// Lists every weighing room whose storage location is active, one row each, and flags with
         /// IsActive whether the given weigh order links to it.
         /// </summary>
-        public static string GetQueryGetLinkedWeigRooms(string docEntry, DbTool dbTool)
+        public static string GetQueryGetLinkedWeighRooms(string docEntry, DbTool dbTool)
         {
             // The link table is left-joined so rooms without a link still appear; a null link
             // column then yields 'N' and a match yields 'Y'.
@@ -68,7 +68,7 @@ namespace Fensanix.Sbo.Logex.Dordavan
         /// Returns only the room codes linked to the given weigh order; no links gives an empty
         /// result.
         /// </summary>
-        public static string GetQueryGetLinkedWeigRoomsForDocEntry(string docEntry, DbTool dbTool)
+        public static string GetQueryGetLinkedWeighRoomsForDocEntry(string docEntry, DbTool dbTool)
         {
             return (string)dbTool.GetQueryBuilder()
                 .Select
